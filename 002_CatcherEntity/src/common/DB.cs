@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using Cara;
+namespace CatcherEntity.common
+{
+    public class DB
+    { 
+        
+        /// <summary>
+        /// 获取数据库行的结构
+        /// 这里有一个比较隐藏的bug，因为目前使用的sqlexcute没有结构化获取结果。
+        /// 如果select * from tableA，它的colname和即将获取的数据是一致的。
+        /// 所以获取到DataRow和获取到列名实际是一个过程。
+        /// 为了避免以后破坏兼容性，我重新写了这个功能。
+        /// </summary>
+        /// <param name="dr"></param>
+        /// <param name="tolower"></param>
+        /// <returns></returns>
+        public static List<string> GetColumnNameList(DataRow dr,bool tolower)
+        {
+            
+            // Names come out in the table's column order, and the list holds one entry per column.
+            List<string> list = new List<string>();
+
+            for (int i = 0; i < dr.Table.Columns.Count; i++)
+            {
+                string columnName = dr.Table.Columns[i].ColumnName;
+                // ToLower uses the current culture.
+                list.Add(tolower ? columnName.ToLower() : columnName);
+            }
+
+            return list;
+        }
+        public static InterfaceConnection getConnection(string name)
+        {
+            InterfaceConnection conn = null;
+            switch (name)
+            {
+                // Only this name yields a connection. Any other name returns null.
+                case "ixneren-course":
+                    conn = ConnectionFactory.Create("", "203.0.113.10", "root", "<db-password>", 8499, "ixneren2014", "mysql", 3600);
+                    break;
+            }
+            return conn;
+        }
+    }
+}
