@@ -364,6 +364,13 @@ namespace BrivoLor
             else
                 Fields.Add(new CommonField("ap_category", "","预类",true,true));
 
+            //创建人
+            Fields.Add(new CommonField("cb_user", columns.Contains("cb_user") ? dr["cb_user"].ToString() : "", null, true, false));
+            Fields.Add(new CommonField("cb_time", columns.Contains("cb_time") ? dr["cb_time"] : new DateTime(), null, true, false));
+            //修改人
+            Fields.Add(new CommonField("edit_user", columns.Contains("edit_user") ? dr["edit_user"].ToString() : "", null, true, false));
+            Fields.Add(new CommonField("edit_time", columns.Contains("edit_time") ? dr["edit_time"] : new DateTime(), null, true, false));
+
             setContextMenuStrip();
             setDefaultProperties();
 
@@ -1260,6 +1267,10 @@ namespace BrivoLor
         public void RestoreTemp()
         {
             List<KeyValuePair<string,string>> kvs = TempSave.Read(GetComponentName());
+            if (kvs == null)
+            {
+                return;
+            }
             Fields.ForEach(f =>
                 {
                     foreach (KeyValuePair<string, string> kv in kvs)

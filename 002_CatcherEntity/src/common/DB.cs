@@ -33,6 +33,21 @@ namespace CatcherEntity.common
 
             return list;
         }
+        /// <summary>
+        /// 按rno读取课程，没有则返回null
+        /// </summary>
+        /// <param name="rno"></param>
+        /// <returns></returns>
+        public static DataRow GetCourseByRno(string rno)
+        {
+            InterfaceConnection conn = getConnection("ixneren-course");
+            if (conn == null)
+            {
+                return null;
+            }
+            return conn.GetOne("select * from course where rno=?rno", new object[] { rno });
+        }
+
         public static InterfaceConnection getConnection(string name)
         {
             InterfaceConnection conn = null;
