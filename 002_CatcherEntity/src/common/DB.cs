@@ -40,13 +40,19 @@ namespace CatcherEntity.common
         /// <returns></returns>
         public static DataRow GetCourseByRno(string rno)
         {
-            InterfaceConnection conn = getConnection("ixneren-course");
-            if (conn == null)
+            // 和Teacher一样，连接第一次使用时创建，之后共用
+            if (courseConn == null)
+            {
+                courseConn = getConnection("ixneren-course");
+            }
+            if (courseConn == null)
             {
                 return null;
             }
-            return conn.GetOne("select * from course where rno=?rno", new object[] { rno });
+            return courseConn.GetOne("select * from course where rno=?rno", new object[] { rno });
         }
+
+        static InterfaceConnection courseConn = null;
 
         public static InterfaceConnection getConnection(string name)
         {
