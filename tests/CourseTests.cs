@@ -370,6 +370,9 @@ public class CourseTests
         addTeacher();
         Assert.Equal("测试教师", CatcherEntity.common.Teacher.GetTeacherById(7).name);
         Assert.Equal(0, CatcherEntity.common.Teacher.GetTeacherById(0).id);
+        // 连接的密码只在 CatcherEntityDB.json 里，程序里没有
+        Encoding latin1 = Encoding.GetEncoding(28591);
+        Assert.DoesNotContain(latin1.GetString(Encoding.Unicode.GetBytes(DB.GetSetting("teacher")["password"])), latin1.GetString(System.IO.File.ReadAllBytes(typeof(DB).Assembly.Location)));
         DataTable t = new DataTable();
         t.Columns.Add("ID");
         t.Columns.Add("Rno");

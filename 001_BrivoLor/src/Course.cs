@@ -492,9 +492,10 @@ namespace BrivoLor
             // is not listening.
             try
             {
-                System.Net.WebClient web = new System.Net.WebClient();
-                web.DownloadString("http://localhost:3400/refresh");
-                web.Dispose();
+                using (System.Net.WebClient web = new System.Net.WebClient())
+                {
+                    web.DownloadString("http://localhost:3400/refresh");
+                }
             }
             catch { }
         }
@@ -1223,6 +1224,7 @@ namespace BrivoLor
             //等待进程结束，实现模态对话框
             prcs.WaitForExit();
                 resultCode = prcs.ExitCode;
+                prcs.Dispose();
                 if (resultCode > 0)
                 {
                     CatcherEntity.model.Teacher t = CatcherEntity.common.Teacher.GetTeacherById(resultCode);
@@ -1279,12 +1281,9 @@ namespace BrivoLor
                         {
                             if (f.data_type == "int" && kv.Value.IsNotEmpty())
                             {
-                                // int.MaxValue marks a failed parse, because TryParse sets the out
-                                // value to 0 when it fails. The side effect is that a stored value
-                                // equal to int.MaxValue is also skipped.
-                                int intValue = int.MaxValue;
-                                int.TryParse(kv.Value, out intValue);
-                                if (intValue != int.MaxValue)
+                                // A value that does not parse leaves the field as it is.
+                                int intValue;
+                                if (int.TryParse(kv.Value, out intValue))
                                 {
                                     f.value = intValue;
                                 }

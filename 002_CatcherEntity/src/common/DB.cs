@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Cara;
+using Newtonsoft.Json;
 namespace CatcherEntity.common
 {
     public class DB
@@ -54,6 +55,17 @@ namespace CatcherEntity.common
 
         static InterfaceConnection courseConn = null;
 
+        /// <summary>
+        /// 读取连接设置：CatcherEntity.dll旁边的CatcherEntityDB.json里这个名字的host、user、password
+        /// </summary>
+        /// <param name="name"></param>
+        /// <returns></returns>
+        public static Dictionary<string, string> GetSetting(string name)
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(DB).Assembly.Location), "CatcherEntityDB.json");
+            return JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(System.IO.File.ReadAllText(file))[name];
+        }
+
         public static InterfaceConnection getConnection(string name)
         {
             InterfaceConnection conn = null;
@@ -61,7 +73,8 @@ namespace CatcherEntity.common
             {
                 // Only this name yields a connection. Any other name returns null.
                 case "ixneren-course":
-                    conn = ConnectionFactory.Create("", "203.0.113.10", "root", "<db-password>", 8499, "ixneren2014", "mysql", 3600);
+                    Dictionary<string, string> setting = GetSetting(name);
+                    conn = ConnectionFactory.Create("", setting["host"], setting["user"], setting["password"], 8499, "ixneren2014", "mysql", 3600);
                     break;
             }
             return conn;

@@ -89,13 +89,13 @@ namespace CatcherEntity.common
             }
             // 如果不存在，则插入到最前面
             var values = GetValue(field);
-            if (!values.Contains(val))
+            if (!values.Contains(val.ToString()))
             {
                 // The newest value goes to the front. Because the file keeps only the first ten
                 // lines, it holds the ten most recent distinct values.
                 values.Insert(0, val.ToString());
             }
-            dict[field] = values;
+            dict[field.ToLower()] = values;
 
         }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Collections.Generic;
 using CatcherEntity.model;
 using System.Data;
 using Cara;
@@ -36,8 +37,9 @@ namespace CatcherEntity.common
         {
             if (conn == null)
             {
-                conn = ConnectionFactory.Create("", "203.0.113.10", "db_user",
-                "<db-password>", 8499, "ixneren2014", "mysql", 3600);
+                Dictionary<string, string> setting = DB.GetSetting("teacher");
+                conn = ConnectionFactory.Create("", setting["host"], setting["user"],
+                setting["password"], 8499, "ixneren2014", "mysql", 3600);
             }
         }
     }

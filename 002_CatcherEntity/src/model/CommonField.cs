@@ -133,6 +133,8 @@ namespace CatcherEntity.model
             g.Clear(Color.White);
             g.DrawString(text, f, b, 0, 0);
             g.Dispose();
+            f.Dispose();
+            b.Dispose();
             return img;
         }
     }
