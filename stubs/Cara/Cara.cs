@@ -1,5 +1,5 @@
 // 替身：Cara 数据库库（没有注册源提供它），只写本项目调用到的成员，交给 MySqlConnector 完成。
-// 环境变量 CARA_HOST 设置时代替代码里写的主机。
+// 环境变量 CARA_HOST 设置时代替传进来的主机（CatcherEntityDB.json 里写的）。
 using System;
 using System.Data;
 using System.Text.RegularExpressions;
