@@ -717,19 +717,19 @@ namespace BrivoLor
                 case "description_translate":
                     try
                     {
-                        string s1 = "";
-                        string s2 = "";
+                        string description = "";
+                        string description_translate = "";
                         CommonField cf = GetField("description");
                         if (cf != null && cf.value != null)
                         {
-                            s1 = cf.value.ToString();
+                            description = cf.value.ToString();
                         }
                         cf = GetField("description_translate");
                         if (cf != null && cf.value != null)
                         {
-                            s2 = cf.value.ToString();
+                            description_translate = cf.value.ToString();
                         }
-                        frmDescription fd = new frmDescription(s1, s2);
+                        frmDescription fd = new frmDescription(description, description_translate);
                         if (fd.ShowDialog() == DialogResult.OK)
                         {
                             // Both descriptions are written from the dialog even if only one was
@@ -823,7 +823,7 @@ namespace BrivoLor
         public void WebClickEvent(string[] args)
         {
             string event_name = "";
-            string fv = "";
+            string value = "";
             string showValue = "";
             if (args.Length >= 1)
             {
@@ -831,7 +831,7 @@ namespace BrivoLor
             }
             if (args.Length >= 2)
             {
-                fv = args[1];
+                value = args[1];
             }
             if (args.Length >= 3)
             {
@@ -841,24 +841,24 @@ namespace BrivoLor
             {
                 case "school":
                     int schoolid = 1;
-                    int.TryParse(fv, out schoolid);
+                    int.TryParse(value, out schoolid);
                     // The shown value is stored as "id,name", so a school id of 3 named "X" shows
                     // as "3,X".
                     SetFieldValue("schoolid", schoolid,"web" ,string.Format("{0},{1}", schoolid, showValue));
                     break;
                 case "dep":
                     int depid = 1;
-                    int.TryParse(fv, out depid);
+                    int.TryParse(value, out depid);
                     SetFieldValue("depid", depid, "web" ,string.Format("{0},{1}", depid, showValue));
                     break;
                 case "dbname":
-                    SetFieldValue("dbname", fv, "web");
+                    SetFieldValue("dbname", value, "web");
                     break;
                 case "category":
-                    SetFieldValue("category", fv, "web");
+                    SetFieldValue("category", value, "web");
                     break;
                 case "apcategory":
-                    SetFieldValue("ap_category", fv, "web");
+                    SetFieldValue("ap_category", value, "web");
                     break;
             }
         }
@@ -910,8 +910,8 @@ namespace BrivoLor
         private void TeacherMenuItemClick(object sender, EventArgs e)
         {
             ToolStripMenuItem menu = (ToolStripMenuItem)sender;
-            ContextMenuStrip cms1 = (ContextMenuStrip)menu.Owner;
-            TreeView tv = (TreeView)cms1.SourceControl;
+            ContextMenuStrip cms = (ContextMenuStrip)menu.Owner;
+            TreeView tv = (TreeView)cms.SourceControl;
             TreeNode node = tv.SelectedNode;
 
             startupTeacherEditor(node, sender.ToString());
@@ -967,13 +967,13 @@ namespace BrivoLor
                 case "assistant":
                 case "teachingteam":
                 case "coordinator":
-                    object fn = GetFieldValue(fieldName);
-                    if (Guodao.common.IsNotEmpty(fn))
+                    object names = GetFieldValue(fieldName);
+                    if (Guodao.common.IsNotEmpty(names))
                     {
                         //如果是修改
                         if (fromEvent == "edit")
                         {
-                            fn = value.ToString();
+                            names = value.ToString();
                         }
                         //如果是添加
                         else
@@ -981,14 +981,14 @@ namespace BrivoLor
                             // Any source other than "edit" (a drop, a web event or a plain set)
                             // appends to the existing list with "; ", so repeated drops build up a
                             // list of teachers.
-                            fn = fn + "; " + value.ToString();
+                            names = names + "; " + value.ToString();
                         }
                     }
                     else
                     {
-                        fn = value.ToString().Trim();
+                        names = value.ToString().Trim();
                     }
-                    fs.Add(new InsertFieldWithValue(fieldName, fn, false, true));
+                    fs.Add(new InsertFieldWithValue(fieldName, names, false, true));
                     break;
                 default:
                     fs.Add(new InsertFieldWithValue(fieldName, value,false,true));
@@ -1013,12 +1013,12 @@ namespace BrivoLor
         public string Save()
         {
             //域检查
-            var v = checkFormat();
+            var check = checkFormat();
             // Returns the first failing field as "(short name) message" and does not save
             // anything.
-            if (v.Key != "")
+            if (check.Key != "")
             {
-                return String.Format("({0}){1}", v.Key, v.Value);
+                return String.Format("({0}){1}", check.Key, check.Value);
             }
 
             bool isNewRecord = this.isNewRecord();

@@ -59,14 +59,14 @@ namespace CatcherEntity.common
                 return dict[fieldLower];
             }
             // 没有就装载文件里的数据
-            var v1 = getDistValue(field);
+            var values = getDiskValue(field);
             
             // 存入dict，以便下次使用
-            dict.Add(fieldLower, v1);
+            dict.Add(fieldLower, values);
            
             // The returned list is the cached instance itself, so changes to it by callers show up
             // in later reads and saves.
-            return v1;
+            return values;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace CatcherEntity.common
         /// </summary>
         /// <param name="field"></param>
         /// <returns></returns>
-        private static List<String> getDistValue(string field)
+        private static List<String> getDiskValue(string field)
         {
             string path = getFile(field);
 

@@ -23,10 +23,10 @@ namespace CatcherEntity.common
             try
             {
                 string str = JsonConvert.SerializeObject(ps);
-                string v = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string appData = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 // For example, ApplicationData\<programName>\position.txt, built with the platform
                 // separator.
-                string path = v + sp + programName + sp + "position.txt";
+                string path = appData + sp + programName + sp + "position.txt";
                 Guodao.IO.File.CreateFileDirectory(path);
 
                 System.IO.File.WriteAllText(path, str);
@@ -47,8 +47,8 @@ namespace CatcherEntity.common
         {
             try
             {
-                string v = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                string path = v + sp + programName + sp + "position.txt";
+                string appData = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string path = appData + sp + programName + sp + "position.txt";
                 // A missing or unreadable file ends up in the catch and yields null.
                 var str = System.IO.File.ReadAllText(path);
 
