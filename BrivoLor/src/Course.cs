@@ -385,8 +385,7 @@ namespace BrivoLor
         private CommonField findField(string name)
         {
             // First throws if no field has this name; GetField returns null instead.
-            CommonField f = Fields.First(field => field.name.ToLower() == name.ToLower());
-            return f;
+            return Fields.First(field => field.name.ToLower() == name.ToLower());
         }
 
         /// <summary>
@@ -612,8 +611,7 @@ namespace BrivoLor
                     }
                     else
                     {
-                        object cv = commonField.value;
-                        if (Guodao.common.IsEmpty(cv))
+                        if (Guodao.common.IsEmpty(commonField.value))
                         {
                             if (commonField.data_type == "string" && f.value != null)
                             {
@@ -635,7 +633,7 @@ namespace BrivoLor
             }
 
             //更新到文件中备份
-            TempSave.Save((CatcherEntity.IEntity)this, GetComponentName());
+            TempSave.Save(this, GetComponentName());
         }
 
         /// <summary>
@@ -701,7 +699,7 @@ namespace BrivoLor
                     {
                         // Setting hascloudphoto to 1 only after the dialog returns OK; a cancelled
                         // dialog leaves the flag as it is.
-                        frmPhoto fp = new frmPhoto((GetField("rno").value).ToString());
+                        frmPhoto fp = new frmPhoto(GetField("rno").value.ToString());
                         if (fp.ShowDialog() == DialogResult.OK)
                         {
                             //表示有云图
@@ -1005,8 +1003,7 @@ namespace BrivoLor
         {
             // Only fields with allowShow are returned. id, firstletter and the audit fields are
             // created with it off.
-            List<CommonField> fs = Fields.Filter(f => f.allowShow == true).ToList();
-            return fs;
+            return Fields.Filter(f => f.allowShow == true).ToList();
         }
 
         #region 入数据库的操作
@@ -1021,8 +1018,7 @@ namespace BrivoLor
                 return String.Format("({0}){1}", check.Key, check.Value);
             }
 
-            bool isNewRecord = this.isNewRecord();
-            if (isNewRecord)
+            if (isNewRecord())
             {
                 SetFieldValue("cb_user", username);
                 SetFieldValue("cb_time", DateTime.Now);
@@ -1132,7 +1128,7 @@ namespace BrivoLor
             {
                 Debug.WriteLine(string.Format("{0}={1}", f.name, f.value));
             });
-            conn.Update(sql, fs.Map(f => (object)f.value).ToArray());
+            conn.Update(sql, fs.Map(f => f.value).ToArray());
 
             // LAST_INSERT_ID is read on the same cached connection right after the insert. Writing
             // it into "id" means a later Save takes the update path.
@@ -1177,7 +1173,7 @@ namespace BrivoLor
             {
                 string sql = "update course set " + fs.Map<CommonField, string>(f => f.name + "=?" + f.name).Join(",") + " where rno=?rno";
                 Debug.WriteLine("执行语句："+sql);
-                List<object> values = fs.Map(f => (object)f.value).ToList();
+                List<object> values = fs.Map(f => f.value).ToList();
                 values.Add(rno);
                 conn.Update(sql,values.ToArray());
                 conn.Update("insert ignore into course_changed (rno) values (?rno)", new object[] { rno });
@@ -1198,51 +1194,48 @@ namespace BrivoLor
         /// <param name="name"></param>
         private void startupTeacherEditor(TreeNode node, string name)
         {
-            string teacherArgs = name;
             // Matches an entry already linked to a teacher, such as "[12,Smith]". When it matches,
             // the picker is started with the id; otherwise it gets the raw text as a name.
             System.Text.RegularExpressions.Regex teacherMatch = new System.Text.RegularExpressions.Regex(@"\[(?<id>\d+),(?<name>[^\]]+)\]");
-            Process prcs = null;
             string userInfo = username;
             if (StringExtension.IsEmpty( userInfo))
             {
                 userInfo = "";
             }
-            if (teacherMatch.IsMatch(teacherArgs))
+            if (teacherMatch.IsMatch(name))
             {
-                userInfo += " id " + teacherMatch.Match(teacherArgs).Groups["id"].Value;
+                userInfo += " id " + teacherMatch.Match(name).Groups["id"].Value;
             }
             else
             {
-                userInfo += " name " + teacherArgs;
+                userInfo += " name " + name;
             }
-            int resultCode = -1;
             // Runs the teacher picker as a separate process and blocks the UI thread until it
             // exits, so it behaves like a modal dialog. A positive exit code is read as the chosen
             // teacher's id; zero or a negative code leaves the field unchanged.
-            prcs = Process.Start(System.Windows.Forms.Application.StartupPath + "\\..\\metelconsole\\teachercatcher.exe", userInfo);
+            Process prcs = Process.Start(System.Windows.Forms.Application.StartupPath + "\\..\\metelconsole\\teachercatcher.exe", userInfo);
             //等待进程结束，实现模态对话框
             prcs.WaitForExit();
-                resultCode = prcs.ExitCode;
-                prcs.Dispose();
-                if (resultCode > 0)
+            int resultCode = prcs.ExitCode;
+            prcs.Dispose();
+            if (resultCode > 0)
+            {
+                CatcherEntity.model.Teacher t = CatcherEntity.common.Teacher.GetTeacherById(resultCode);
+                if (t != null)
                 {
-                    CatcherEntity.model.Teacher t = CatcherEntity.common.Teacher.GetTeacherById(resultCode);
-                    if (t != null)
-                    {
-                        //需要替换的名字
-                        string oldName = node.Text;
-                        // Only the text that was clicked is swapped for the "[id,name]" form, so
-                        // the other entries in a ";"-separated list stay as they are. For example,
-                        // "Smith; [7,Lee]" with name "Smith" and teacher 12 named "Smith" becomes
-                        // "[12,Smith]; [7,Lee]".
-                        string newName = oldName.Replace(name, string.Format("[{0},{1}]", t.id, t.name));
-                        // The "edit" source makes fieldMiddleWare replace the whole field value
-                        // instead of appending the new name to the existing list.
-                        SetFieldValue(node.Name, newName, "edit");
-                        refreshMain();
-                    }
+                    //需要替换的名字
+                    string oldName = node.Text;
+                    // Only the text that was clicked is swapped for the "[id,name]" form, so
+                    // the other entries in a ";"-separated list stay as they are. For example,
+                    // "Smith; [7,Lee]" with name "Smith" and teacher 12 named "Smith" becomes
+                    // "[12,Smith]; [7,Lee]".
+                    string newName = oldName.Replace(name, string.Format("[{0},{1}]", t.id, t.name));
+                    // The "edit" source makes fieldMiddleWare replace the whole field value
+                    // instead of appending the new name to the existing list.
+                    SetFieldValue(node.Name, newName, "edit");
+                    refreshMain();
                 }
+            }
         }
 
         /// <summary>

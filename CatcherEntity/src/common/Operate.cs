@@ -22,9 +22,7 @@ namespace CatcherEntity.common
             Regex reg = new Regex(@"sourceURL\:(?<source>[^\r\n]*)[\r\n]",RegexOptions.IgnoreCase);
             if (reg.IsMatch(html))
             {
-                String pageRef = reg.Match(html).Groups["source"].Value.Trim();
-              
-                return pageRef;
+                return reg.Match(html).Groups["source"].Value.Trim();
             }
             else
             {
@@ -44,14 +42,12 @@ namespace CatcherEntity.common
         {
             if (idata.GetDataPresent(DataFormats.Html))
             {
-                String html = "";
                 MemoryStream stream = idata.GetData("Html Format") as MemoryStream;
                 stream.Position = 0;
                 byte[] buffer = new byte[stream.Length];
                 stream.Read(buffer, 0, (int)stream.Length);
                 // The clipboard HTML payload is decoded as UTF-8 and includes its header lines.
-                html = System.Text.Encoding.UTF8.GetString(buffer).Trim();
-                return html;
+                return System.Text.Encoding.UTF8.GetString(buffer).Trim();
             }
             else
             {

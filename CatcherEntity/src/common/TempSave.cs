@@ -37,8 +37,7 @@ namespace CatcherEntity.common
             if (System.IO.File.Exists(file))
             {
                 var json = System.IO.File.ReadAllText(file);
-                var kvs = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(json);
-                return kvs;
+                return JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(json);
             }
             // Null means no draft exists. Callers must check for it before iterating.
             return null;

@@ -52,8 +52,7 @@ namespace CatcherEntity.common
                 // A missing or unreadable file ends up in the catch and yields null.
                 var str = System.IO.File.ReadAllText(path);
 
-                PoseSize ps = JsonConvert.DeserializeObject<PoseSize>(str);
-                return ps;
+                return JsonConvert.DeserializeObject<PoseSize>(str);
             }
             catch
             {
@@ -66,8 +65,7 @@ namespace CatcherEntity.common
 
         static UI()
         {
-            char sep = Path.DirectorySeparatorChar;
-            UI.sp = sep.ToString();
+            sp = Path.DirectorySeparatorChar.ToString();
         }
     }
 }
