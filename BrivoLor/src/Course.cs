@@ -731,8 +731,7 @@ namespace BrivoLor
                         if (fd.ShowDialog() == DialogResult.OK)
                         {
                             // Both descriptions are written from the dialog even if only one was
-                            // changed. A blank text does not overwrite an existing value, because
-                            // these calls fill only empty fields.
+                            // changed. These calls overwrite, so a text left blank clears its field.
                             SetFieldValue("description", fd.description);
                             SetFieldValue("description_translate", fd.description_translate);
                         }
