@@ -9,18 +9,19 @@ static class Program
 {
     static int Main(string[] args)
     {
-        int k = (args.Length > 0 && (args[0] == "id" || args[0] == "name")) ? 0 : 1;
-        if (args.Length < k + 2)
+        // 用户名为空时 "id"/"name" 是第一个参数
+        int kindIndex = (args.Length > 0 && (args[0] == "id" || args[0] == "name")) ? 0 : 1;
+        if (args.Length < kindIndex + 2)
         {
             return 0;
         }
-        string value = string.Join(" ", args, k + 1, args.Length - k - 1);
+        string value = string.Join(" ", args, kindIndex + 1, args.Length - kindIndex - 1);
         var conn = DB.getConnection("ixneren-course");
         if (conn == null)
         {
             return 0;
         }
-        DataRow dr = conn.GetOne("select id from teacher where " + (args[k] == "id" ? "id=?id" : "name=?name"), new object[] { value });
+        DataRow dr = conn.GetOne("select id from teacher where " + (args[kindIndex] == "id" ? "id=?id" : "name=?name"), new object[] { value });
         return dr == null ? 0 : Convert.ToInt32(dr["id"]);
     }
 }
